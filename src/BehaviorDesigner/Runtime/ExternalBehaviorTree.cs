@@ -1,0 +1,10 @@
+using System;
+
+namespace BehaviorDesigner.Runtime
+{
+	[Serializable]
+	public class ExternalBehaviorTree : ExternalBehavior
+	{
+
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Regret.Core.Timeline
+{
+    public static class PlotManager
+    {
+        public static void WriteVar(string name, object value)
+        {    
+        }
+    }
+}

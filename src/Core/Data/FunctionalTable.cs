@@ -126,8 +126,8 @@ namespace Regret.Core.Data
         {
             builtinData.Rows[0]["Target"] = target;
         }
-        public string GetAttacker() => (string)builtinData.Rows[0]["Attacker"];
-        public string GetTarget() => (string)builtinData.Rows[0]["Target"];
+        public string GetAttacker() => builtinData.Rows[0]["Attacker"] as string;
+        public string GetTarget() => builtinData.Rows[0]["Target"] as string;
 
 
         public float Calc(string expression)

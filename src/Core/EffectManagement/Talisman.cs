@@ -18,7 +18,8 @@ namespace Regret.Core.EffectManagement
         {
             Initiative,
             Passive,
-            Conditional
+            Conditional,
+            NotTalisman
         }
         public Usage usage;
 

@@ -50,7 +50,7 @@ namespace Regret.Internal.Item
 
         public void UpdateData(FunctionalTable data, Core.EffectManagement.Talisman.CallTime callTime)
         {
-            if(callTime == Core.EffectManagement.Talisman.CallTime.WhileAttacking)
+            if(callTime == Core.EffectManagement.Talisman.CallTime.BeforeAttack)
             {
                 data.Call("EnhanceAttack", attack.ToString());
             }
@@ -109,7 +109,7 @@ namespace Regret.Internal.Item
             {
                 slotList.Add(new Slot()
                 {
-                    talisman = ItemManifest.instance.Get(((JToken)v).Value<uint>("talisman")) as Talisman,
+                    talisman = ((JToken)v).Value<uint?>("talisman") is uint id ? ItemManifest.instance.Get(id) as Talisman : null,
                     interactAngle = ((JToken)v).Value<uint>("interactAngle"),
                 });
             }

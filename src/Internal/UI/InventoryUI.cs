@@ -21,7 +21,7 @@ namespace Regret.Internal.UI
         public ToggleGroup group;
         public Text label;
         public Text description;
-		public Item selectedItem;
+		public Core.ItemManagement.Item selectedItem;
         public bool equip;
         public bool drop;
 

@@ -23,6 +23,9 @@ namespace UnityEngine
         /// <summary>Exceptions thrown by game code during frames; logged and skipped, as the engine does.</summary>
         public static readonly List<Exception> exceptions = new List<Exception>();
 
+        // Work that game code hands to the thread pool starts at once, as on the engine's many worker threads.
+        static Loop() => ThreadPool.SetMinThreads(16, 16);
+
         public static void Frame()
         {
             var previous = SynchronizationContext.Current;
@@ -58,7 +61,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var o in gameObjects.Concat<Object>(components).Concat(assets)) o.destroyed = true;
-            gameObjects.Clear(); components.Clear(); assets.Clear(); pendingDestroys.Clear(); coroutines.Clear(); exceptions.Clear();
+            gameObjects.Clear(); components.Clear(); assets.Clear(); pendingDestroys.Clear(); coroutines.Clear(); exceptions.Clear(); context.Clear();
             Time.time = 0; Time.frameCount = 0;
             GUILayout.BeginFrame();
         }
@@ -129,6 +132,7 @@ namespace UnityEngine
             foreach (var o in list)
             {
                 if (!o) continue;
+                var parent = (o as GameObject)?.transform.parent;
                 var doomed = o is GameObject g ? g.GetComponentsInChildren<Transform>(true).SelectMany(t => t.gameObject.components.Prepend<Object>(t.gameObject)).ToList()
                     : o is Transform ? new List<Object>() : new List<Object> { o };
                 foreach (var d in doomed)
@@ -142,7 +146,7 @@ namespace UnityEngine
                     d.destroyed = true;
                     if (d is Component dc) dc.gameObject.components.Remove(dc);
                 }
-                if (o is GameObject root) root.transform.parent?.children.Remove(root.transform);
+                parent?.children.RemoveAll(t => !t);
             }
             components.RemoveAll(c => !c);
             gameObjects.RemoveAll(g => !g);
@@ -155,9 +159,13 @@ namespace UnityEngine
             private readonly ConcurrentQueue<(SendOrPostCallback, object)> queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
             public override void Post(SendOrPostCallback d, object state) => queue.Enqueue((d, state));
             public override void Send(SendOrPostCallback d, object state) => d(state);
+            internal void Clear() => queue.Clear();
 
+            /// <summary>Runs what was posted, after giving work queued in this frame's Update a moment to post.</summary>
             internal void Drain()
             {
+                SpinWait.SpinUntil(() => ThreadPool.PendingWorkItemCount == 0, 50);
+                SpinWait.SpinUntil(() => !queue.IsEmpty, TimeSpan.FromTicks(2000));
                 for (int n = queue.Count; n > 0 && queue.TryDequeue(out var item); n--)
                 {
                     try { item.Item1(item.Item2); } catch (Exception e) { Log(e); }

@@ -135,16 +135,16 @@ namespace UnityEngine
                 var parent = (o as GameObject)?.transform.parent;
                 var doomed = o is GameObject g ? g.GetComponentsInChildren<Transform>(true).SelectMany(t => t.gameObject.components.Prepend<Object>(t.gameObject)).ToList()
                     : o is Transform ? new List<Object>() : new List<Object> { o };
-                foreach (var d in doomed)
-                {
-                    if (d is Component c && c.awoken && c.gameObject.activeInHierarchy)
+                foreach (var c in doomed.OfType<Component>())
+                    if (c.awoken && c.gameObject.activeInHierarchy)
                     {
                         if (c is Behaviour b && b.enabled) Send(c, "OnDisable");
                         Send(c, "OnDestroy");
                     }
+                foreach (var d in doomed)
+                {
                     if (d is ScriptableObject) Send(d, "OnDestroy");
                     d.destroyed = true;
-                    if (d is Component dc) dc.gameObject.components.Remove(dc);
                 }
                 parent?.children.RemoveAll(t => !t);
             }

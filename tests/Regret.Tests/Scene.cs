@@ -1,5 +1,6 @@
 using System;
 using BehaviorDesigner.Runtime;
+using Cinemachine;
 using Regret.Core.Controller;
 using Regret.Core.Controller.AI;
 using Regret.Core.Data;
@@ -9,6 +10,7 @@ using Regret.Core.SkillManagement;
 using Regret.Internal.Item;
 using UnityEngine;
 using UnityEngine.AI;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -71,7 +73,9 @@ namespace Regret.Tests
             growth.maxHealthGrowth = new AnimationCurve(new Keyframe(1, 100), new Keyframe(60, 6000));
             growth.attackGrowth = new AnimationCurve(new Keyframe(1, 10), new Keyframe(60, 600));
             growth.defenceGrowth = new AnimationCurve(new Keyframe(1, 10), new Keyframe(60, 600));
-            Make("Ground").AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
+            var ground = Make("Ground");
+            ground.transform.position = new Vector3(0, -0.5f, 0);
+            ground.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
             var camera = Make("Main Camera");
             camera.tag = "MainCamera";
             camera.AddComponent<Camera>();
@@ -93,17 +97,29 @@ namespace Regret.Tests
             var data = go.AddComponent<CharacterData>();
             data.growth = growth;
             data.level = 1;
-            if (typeof(NPCController).IsAssignableFrom(typeof(T)))
-            {
-                go.AddComponent<BehaviorTree>();
-                go.AddComponent<EnmitySystem>();
-            }
+            bool npc = typeof(NPCController).IsAssignableFrom(typeof(T));
+            if (npc) go.AddComponent<BehaviorTree>();
             var controller = go.AddComponent<T>();
+            if (npc) go.AddComponent<EnmitySystem>();
             controller.root = Make("Ragdoll", go.transform);
             controller.handSlot = Make("Hand", go.transform).transform;
             controller.handSlot.localPosition = new Vector3(0.5f, 1, 0.5f);
-            if (controller is NPCController npc) npc.NPCStatus = Make("Status", go.transform);
+            if (controller is NPCController n) n.NPCStatus = Make("Status", go.transform);
             return controller;
+        }
+
+        /// <summary>The player with the observer camera and the panels its frames touch.</summary>
+        protected PlayerController Player(Vector3 position)
+        {
+            var observer = Make("Observer");
+            observer.tag = "Main Observer";
+            observer.AddComponent<CinemachineFreeLook>();
+            var player = Character<PlayerController>("Player", position);
+            player.inspectionPanel = Make("Inspection Panel");
+            player.inspectionLabel = Make("Inspection Label").AddComponent<Text>();
+            player.inventoryUI = Make("Inventory Panel");
+            player.inventoryUI.SetActive(false);
+            return player;
         }
 
         /// <summary>A weapon prefab registered in the Item Manifest.</summary>

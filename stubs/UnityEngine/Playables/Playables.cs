@@ -20,11 +20,7 @@ namespace UnityEngine.Playables
         public T Resolve(IExposedPropertyTable resolver) => (resolver?.GetReferenceValue(exposedName) as T) ?? defaultValue;
     }
 
-    public struct FrameData
-    {
-        public float weight;
-        public float deltaTime;
-    }
+    public struct FrameData { }
 
     public class PlayableGraph
     {
@@ -46,9 +42,7 @@ namespace UnityEngine.Playables
     public struct Playable
     {
         internal PlayableNode node;
-        public static Playable Null => default;
         public static Playable Create(PlayableGraph graph, int inputCount = 0) => new Playable { node = new PlayableNode { graph = graph } };
-        public bool IsNull() => node == null;
         public PlayableGraph GetGraph() => node.graph;
         public int GetInputCount() => node.inputs.Count;
         public Playable GetInput(int inputPort) => node.inputs[inputPort];
@@ -100,6 +94,7 @@ namespace UnityEngine.Playables
         private readonly Dictionary<Object, Object> bindings = new Dictionary<Object, Object>();
         private readonly Dictionary<string, Object> references = new Dictionary<string, Object>();
         private PlayableGraph graph;
+        private TimelineAsset graphTimeline;
         private List<(TrackAsset track, Playable mixer, List<(TimelineClip clip, Playable playable)> clips)> tracks;
 
         public void SetGenericBinding(Object key, Object value) => bindings[key] = value;
@@ -110,7 +105,7 @@ namespace UnityEngine.Playables
         /// <summary>Builds the graph: a mixer for each track, the clips' playables as its inputs.</summary>
         public void Play()
         {
-            var timeline = (TimelineAsset)playableAsset;
+            var timeline = graphTimeline = (TimelineAsset)playableAsset;
             graph = new PlayableGraph(this);
             tracks = new List<(TrackAsset, Playable, List<(TimelineClip, Playable)>)>();
             foreach (var track in timeline.GetOutputTracks())
@@ -143,8 +138,8 @@ namespace UnityEngine.Playables
         private void Evaluate()
         {
             var t0 = time;
-            var info = new FrameData { deltaTime = Time.deltaTime };
-            if (t0 > ((TimelineAsset)playableAsset).duration) { Stop(); return; }
+            var info = new FrameData();
+            if (t0 >= graphTimeline.duration) { Stop(); return; }
             foreach (var (track, mixer, clips) in tracks)
             {
                 var binding = GetGenericBinding(track);

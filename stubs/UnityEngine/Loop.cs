@@ -140,9 +140,9 @@ namespace UnityEngine
                     }
                     if (d is ScriptableObject) Send(d, "OnDestroy");
                     d.destroyed = true;
-                    if (d is Component dc) dc.gameObject.components.Remove(dc);
                 }
                 if (o is GameObject root) root.transform.parent?.children.Remove(root.transform);
+                foreach (var d in doomed) if (d is Component dc) dc.gameObject.components.Remove(dc);
             }
             components.RemoveAll(c => !c);
             gameObjects.RemoveAll(g => !g);

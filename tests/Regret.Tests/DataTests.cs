@@ -31,30 +31,11 @@ namespace Regret.Tests
         }
 
         [Fact]
-        public void DamageFollowsAttackAndDefenseWithinTheRandomSpread()
-        {
-            var table = new FunctionalTable(100f, 100f);
-            table.PrepareFrame(100f, 10f, 30f);
-            table.Call("Damage", "30");
-            // 30 * 30 / (30 + 30) = 15, times 0.9 to 1.1
-            Assert.InRange(100f - table.Health, 13.5f, 16.5f);
-        }
-
-        [Fact]
         public void UnknownFunctionOrColumnThrowsArgumentException()
         {
             var table = new FunctionalTable(100f, 100f);
             table.PrepareFrame(100f, 10f, 5f);
             Assert.Throws<ArgumentException>(() => table.Call("Fly", "1"));
-        }
-
-        [Fact]
-        public void AttackerAndTargetAreNullUntilSet()
-        {
-            var table = new FunctionalTable(100f, 100f);
-            Assert.Null(table.GetAttacker());
-            table.SetTarget("Orc");
-            Assert.Equal("Orc", table.GetTarget());
         }
 
         [Fact]

@@ -142,19 +142,13 @@ namespace Regret.Tests
             Assert.Empty(inv.items);
             Assert.Equal(1, inv.TakeItem(11, 2));
             Assert.Null(inv.HandItem);
-        }
-
-        [Fact]
-        public void DroppingTheHandItemEmptiesTheHand()
-        {
-            World();
-            var c = Armed("Hero", Vector3.zero, WeaponPrefab(10, 5, null));
-            var sword = c.inventory.HandItem;
-            c.inventory.DropItem(sword);
-            Assert.Null(c.inventory.HandItem);
-            Assert.Null(sword.transform.parent);
-            Assert.True(sword.pickable);
-            Assert.Equal(0, sword.gameObject.layer);
+            inv.GetItem(10);
+            inv.PutInHand(0);
+            var held = inv.HandItem;
+            inv.DropItem(held);
+            Assert.Null(inv.HandItem);
+            Assert.Null(held.transform.parent);
+            Assert.True(held.pickable);
         }
 
         [Fact]

@@ -56,11 +56,9 @@ public class PlotTests : Scene
     PlayerController Player()
     {
         World();
-        Make("Observer").AddComponent<CinemachineFreeLook>().tag = "Main Observer";
-        var p = Character<PlayerController>("Player", new Vector3(2, 0, -3));
+        var p = Player(new Vector3(2, 0, -3));
         p.gameObject.AddComponent<TaskManager>();
-        p.inspectionPanel = Make("Inspection");
-        (p.inspectionLabel, p.inspectionMask, p.inspectionRange) = (p.inspectionPanel.AddComponent<Text>(), ~0, 10);
+        (p.inspectionMask, p.inspectionRange) = (~0, 10);
         return p;
     }
 
@@ -68,8 +66,6 @@ public class PlotTests : Scene
     {
         var npc = Character<T>(name, at);
         npc.controllerName = npc.displayName = name;
-        // Character adds EnmitySystem first, and its Start reads the controller's data.
-        npc.characterData = npc.GetComponent<Regret.Core.Data.CharacterData>();
         return npc;
     }
 

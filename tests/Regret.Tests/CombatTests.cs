@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using BehaviorDesigner.Runtime;
 using Cinemachine;
 using Regret.Core;

@@ -1,7 +1,6 @@
 using System;
 using Regret.Core.Data;
 using Regret.Utility;
-using UnityEngine;
 using Xunit;
 
 namespace Regret.Tests

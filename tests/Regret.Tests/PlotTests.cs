@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Cinemachine;
 using Fungus;
 using Regret.Core.Controller;
 using Regret.Core.ItemManagement;

@@ -62,10 +62,9 @@ public class UITests : Scene
     {
         WeaponPrefab(1, 5, null, 2).description = "Sharp";
         WeaponPrefab(2, 5, null);
-        Make("Observer").AddComponent<CinemachineFreeLook>().tag = "Main Observer";
-        player = Character<PlayerController>("Player", new Vector3(3, 0.5f, 0));
+        player = Player(new Vector3(3, 0.5f, 0));
         var ui = Panel();
-        (player.inspectionPanel, player.inspectionLabel, player.inventoryUI) = (Make("Inspection"), Label(null), ui.gameObject);
+        player.inventoryUI = ui.gameObject;
         ui.inventory = player.GetComponent<Inventory>();
         Frames(1);
         foreach (var id in items) Bag.GetItem(id);

@@ -64,8 +64,6 @@ namespace Fungus
         private int activeIndex = -1;
         private Action onComplete;
 
-        public bool IsExecuting() => activeIndex >= 0;
-
         public void StartExecution() => Execute(0, null);
 
         public void Execute(int commandIndex, Action onComplete)

@@ -137,7 +137,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Loop.StartCoroutine(this, routine);
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         [SerializeField] private Vector3 m_LocalPosition;
         [SerializeField] private Quaternion m_LocalRotation = Quaternion.identity;
@@ -156,13 +156,8 @@ namespace UnityEngine
             get => parentTransform ? parentTransform.rotation * m_LocalRotation : m_LocalRotation;
             set => m_LocalRotation = parentTransform ? Quaternion.Inverse(parentTransform.rotation) * value : value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
         public Transform root => parentTransform ? parentTransform.root : this;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public Transform parent { get => parentTransform; set => SetParent(value); }
 
@@ -185,9 +180,6 @@ namespace UnityEngine
         }
 
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 TransformPoint(Vector3 point) => position + rotation * point;
-        public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
 
         public new T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
         public new T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -203,7 +195,5 @@ namespace UnityEngine
             list.AddRange(t.gameObject.GetComponents<T>());
             foreach (var c in t.children.ToList()) Collect(c, includeInactive, list);
         }
-
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
 }

@@ -46,7 +46,6 @@ namespace UnityEngine
                 Broadcast("OnGUI");
                 DestroyPending();
                 Time.time += Time.fixedDeltaTime;
-                Time.frameCount++;
             }
             finally { SynchronizationContext.SetSynchronizationContext(previous); }
         }
@@ -62,7 +61,7 @@ namespace UnityEngine
         {
             foreach (var o in gameObjects.Concat<Object>(components).Concat(assets)) o.destroyed = true;
             gameObjects.Clear(); components.Clear(); assets.Clear(); pendingDestroys.Clear(); coroutines.Clear(); exceptions.Clear(); context.Clear();
-            Time.time = 0; Time.frameCount = 0;
+            Time.time = 0;
             GUILayout.BeginFrame();
         }
 
@@ -179,7 +178,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float deltaTime => fixedDeltaTime;
-        public static int frameCount { get; internal set; }
     }
 
     public static class Application
@@ -190,8 +188,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine(message);
-        public static void LogError(object message) => Console.Error.WriteLine(message);
     }
 
     public class YieldInstruction { }

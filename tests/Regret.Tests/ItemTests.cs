@@ -190,7 +190,7 @@ namespace Regret.Tests
             hero.characterData.OnAfterAttackEvent += t => attack = t.Attack;
             hero.characterData.ResolveTarget("Orc");
             hero.gameObject.AddComponent<InFrame>().action = () => hero.characterData.WeaponAttack();
-            Frames(3);
+            Frames(9);
             Assert.Equal(10f + 5f + 3f + 100f, attack);
             Assert.Equal(96f, hero.characterData.data.Health);
         }

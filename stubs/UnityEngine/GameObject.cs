@@ -42,7 +42,7 @@ namespace UnityEngine
             {
                 if (before[i] == subtree[i].activeInHierarchy) continue;
                 foreach (var c in subtree[i].components.ToList())
-                    if (value) Loop.Activate(c); else if (c is Behaviour b && b.enabled) Loop.Send(c, "OnDisable");
+                    if (value) Loop.Activate(c); else if (c is Behaviour b && b && b.awoken && b.enabled) Loop.Send(c, "OnDisable");
             }
         }
 

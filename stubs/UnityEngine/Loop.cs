@@ -75,7 +75,7 @@ namespace UnityEngine
 
         internal static void Activate(Component c)
         {
-            if (!c.gameObject.inScene || !c.gameObject.activeInHierarchy) return;
+            if (!c || !c.gameObject.inScene || !c.gameObject.activeInHierarchy) return;
             if (!c.awoken) { c.awoken = true; Send(c, "Awake"); }
             if (c is Behaviour b && b.enabled) Send(c, "OnEnable");
         }

@@ -81,7 +81,7 @@ namespace UnityEngine
         }
 
         /// <summary>Calls the named message on the target if its type (or a base) declares it.</summary>
-        internal static bool Send(object target, string message, object[] args = null)
+        internal static void Send(object target, string message, object[] args = null)
         {
             var key = (target.GetType(), message, args?.Length ?? 0);
             if (!methods.TryGetValue(key, out var m))
@@ -92,10 +92,9 @@ namespace UnityEngine
                             && (args == null || x.GetParameters()[0].ParameterType.IsInstanceOfType(args[0])));
                 methods[key] = m;
             }
-            if (m == null) return false;
+            if (m == null) return;
             try { m.Invoke(target, args); }
             catch (TargetInvocationException e) { Log(e.InnerException); }
-            return true;
         }
 
         private static void Guard(Action step)

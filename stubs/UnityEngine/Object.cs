@@ -45,10 +45,16 @@ namespace UnityEngine
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             Serializer.FillNulls(so);
+            Enable(so);
+            return so;
+        }
+
+        /// <summary>Registers a new asset, or a copy of one, and sends it Awake and OnEnable.</summary>
+        internal static void Enable(ScriptableObject so)
+        {
             Loop.assets.Add(so);
             Loop.Send(so, "Awake");
             Loop.Send(so, "OnEnable");
-            return so;
         }
     }
 

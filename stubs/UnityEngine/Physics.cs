@@ -57,13 +57,13 @@ namespace UnityEngine
     {
         private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
-                private static IEnumerable<Collider> All() => Loop.components.OfType<Collider>().Where(c => c.Active).ToList();
+                private static List<Collider> All() => Loop.components.OfType<Collider>().Where(c => c.Active).ToList();
 
         /// <summary>Sends OnTriggerEnter to both sides of each trigger pair that has begun to overlap.</summary>
         internal static void Step()
         {
             var now = new HashSet<(Collider, Collider)>();
-            var all = All().ToList();
+            var all = All();
             for (int i = 0; i < all.Count; i++)
                 for (int j = i + 1; j < all.Count; j++)
                 {

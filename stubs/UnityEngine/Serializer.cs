@@ -54,9 +54,9 @@ namespace UnityEngine
 
         /// <summary>A new object of the template's type holding a copy of its serialized fields.</summary>
         internal static T CopyObject<T>(T template) where T : class
-            => (T)CopyValue(template, new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance), true);
+            => (T)CopyValue(template, new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance));
 
-        private static object CopyValue(object v, Dictionary<Object, Object> map, bool copyAny = false)
+        private static object CopyValue(object v, Dictionary<Object, Object> map)
         {
             if (v == null || v is string || v.GetType().IsPrimitive || v.GetType().IsEnum) return v;
             if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
@@ -79,7 +79,6 @@ namespace UnityEngine
                     if (!f.FieldType.IsValueType) f.SetValue(v, CopyValue(f.GetValue(v), map));
                 return v;
             }
-            if (!copyAny && !Serializable(t, true)) return v;
             var copy = Activator.CreateInstance(t, true);
             CopyFields(v, copy, map);
             return copy;
@@ -88,21 +87,12 @@ namespace UnityEngine
         internal static T Clone<T>(T original, Transform parent, bool setPose, Vector3 position = default, Quaternion rotation = default) where T : Object
         {
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
-            if (original is ScriptableObject so)
-            {
-                var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
-                CopyFields(so, copy, map);
-                copy.name = so.name + "(Clone)";
-                Loop.assets.Add(copy);
-                Loop.Send(copy, "Awake");
-                Loop.Send(copy, "OnEnable");
-                return (T)(Object)copy;
-            }
             if (!(original is GameObject) && !(original is Component))
             {
                 var copy = (Object)Activator.CreateInstance(original.GetType(), true);
                 CopyFields(original, copy, map);
                 copy.name = original.name + "(Clone)";
+                if (copy is ScriptableObject so) ScriptableObject.Enable(so);
                 return (T)copy;
             }
             var source = original is Component c ? c.gameObject : (GameObject)(Object)original;

@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics.Tracing;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -157,17 +158,37 @@ namespace UnityEngine
             private readonly ConcurrentQueue<(SendOrPostCallback, object)> queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
             public override void Post(SendOrPostCallback d, object state) => queue.Enqueue((d, state));
             public override void Send(SendOrPostCallback d, object state) => d(state);
-            internal void Clear() => queue.Clear();
+            private readonly TaskWatch watch = new TaskWatch();
+            internal void Clear() { queue.Clear(); TaskWatch.running.Clear(); }
 
-            /// <summary>Runs what was posted, after giving work queued in this frame's Update a moment to post.</summary>
+            /// <summary>Runs what was posted, after waiting (half a second at most) for the tasks that game code
+            /// started in this frame to finish and post their continuations.</summary>
             internal void Drain()
             {
-                SpinWait.SpinUntil(() => ThreadPool.PendingWorkItemCount == 0, 50);
-                SpinWait.SpinUntil(() => !queue.IsEmpty, TimeSpan.FromTicks(2000));
+                if (!SpinWait.SpinUntil(() => TaskWatch.running.IsEmpty, 500)) TaskWatch.running.Clear();
                 for (int n = queue.Count; n > 0 && queue.TryDequeue(out var item); n--)
                 {
                     try { item.Item1(item.Item2); } catch (Exception e) { Log(e); }
                 }
+            }
+        }
+
+        /// <summary>Keeps the ids of the tasks scheduled from the loop's thread until they complete; a task
+        /// posts its await continuation before it reports completion.</summary>
+        private sealed class TaskWatch : EventListener
+        {
+            internal static readonly ConcurrentDictionary<int, bool> running = new ConcurrentDictionary<int, bool>();
+
+            protected override void OnEventSourceCreated(EventSource source)
+            {
+                // Keywords Tasks (0x2) and TaskStops (0x40): TaskScheduled and TaskCompleted.
+                if (source.Name == "System.Threading.Tasks.TplEventSource") EnableEvents(source, EventLevel.Informational, (EventKeywords)0x42);
+            }
+
+            protected override void OnEventWritten(EventWrittenEventArgs e)
+            {
+                if (e.EventName == "TaskScheduled" && SynchronizationContext.Current is FrameContext) running[(int)e.Payload[2]] = true;
+                else if (e.EventName == "TaskCompleted") running.TryRemove((int)e.Payload[2], out _);
             }
         }
     }

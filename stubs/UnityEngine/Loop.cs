@@ -159,13 +159,13 @@ namespace UnityEngine
             public override void Post(SendOrPostCallback d, object state) => queue.Enqueue((d, state));
             public override void Send(SendOrPostCallback d, object state) => d(state);
             private readonly TaskWatch watch = new TaskWatch();
-            internal void Clear() { queue.Clear(); TaskWatch.running.Clear(); }
+            internal void Clear() { queue.Clear(); watch.running.Clear(); }
 
             /// <summary>Runs what was posted, after waiting (half a second at most) for the tasks that game code
             /// started in this frame to finish and post their continuations.</summary>
             internal void Drain()
             {
-                if (!SpinWait.SpinUntil(() => TaskWatch.running.IsEmpty, 500)) TaskWatch.running.Clear();
+                if (!SpinWait.SpinUntil(() => watch.running.IsEmpty, 500)) watch.running.Clear();
                 for (int n = queue.Count; n > 0 && queue.TryDequeue(out var item); n--)
                 {
                     try { item.Item1(item.Item2); } catch (Exception e) { Log(e); }
@@ -177,7 +177,7 @@ namespace UnityEngine
         /// posts its await continuation before it reports completion.</summary>
         private sealed class TaskWatch : EventListener
         {
-            internal static readonly ConcurrentDictionary<int, bool> running = new ConcurrentDictionary<int, bool>();
+            internal readonly ConcurrentDictionary<int, bool> running = new ConcurrentDictionary<int, bool>();
 
             protected override void OnEventSourceCreated(EventSource source)
             {

@@ -81,6 +81,7 @@ namespace Regret.Tests
             Assert.Single(c.characterData.effects);
             c.characterData.AddEffect(3);
             c.characterData.AddEffect(2);
+            c.characterData.AddEffect(99);
             Frames(3);
             Assert.Equal(100f, c.characterData.data.Health);
             Assert.Equal(15f, c.characterData.data.Attack);

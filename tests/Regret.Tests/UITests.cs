@@ -201,13 +201,15 @@ public class UITests : Scene
         Bench();
         Assert.Equal((100, "Bench", true), (bench.vcam.Priority, player.inspectionLabel.text, bench.root.activeSelf));
         Assert.True(Bag == bench.inventoryUI.inventory && Focused == bench.weaponUI.gameObject);
-        var charm = Bag[1];
+        var charm = Bag[2];
         Inspect(0, bench.weaponUI);
         Assert.Same(weapon, bench.bindedWeapon);
-        Inspect(1, Slots[0]);
+        Inspect(2, Slots[0]);
+        Inspect(2, Slots[1]);
         Assert.Same(charm, weapon.slots[0].talisman);
         Assert.DoesNotContain(charm, Bag.items);
-        Assert.Equal(new[] { "Charm 3", null }, Slots.Select(s => s.label.text));
+        Assert.Equal(new[] { "Charm 4", null }, Slots.Select(s => s.label.text));
+        Slots[0].isOn = true;
         bench.Take();
         Frames(1);
         Assert.Null(weapon.slots[0].talisman);

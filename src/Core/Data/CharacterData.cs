@@ -107,7 +107,7 @@ namespace Regret.Core.Data
         {
             if (isDead)
                 return;
-            await Task.Run(() => { while (!isInUpdateLoop); });  // visit execution queue.
+            await Task.Yield();  // visit execution queue.
 
             OnBeforeAttackEvent?.Invoke(data);
             var dt = AttackManifest.instance.CalcTempData(data);
@@ -206,9 +206,10 @@ namespace Regret.Core.Data
         {
             var effect = EffectManifest.instance.Get(id);
             if (effect)
+            {
                 effects.Add(effect = Instantiate(effect));
-
-            OnAddEffect?.Invoke(effect);
+                OnAddEffect?.Invoke(effect);
+            }
         }
     }
 

@@ -39,6 +39,7 @@ namespace Regret.Internal.UI
 
         private void Update()
 		{
+			selectedItem = null;
 			if(label)
             {
 				label.text = null;

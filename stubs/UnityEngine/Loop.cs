@@ -33,7 +33,12 @@ namespace UnityEngine
             SynchronizationContext.SetSynchronizationContext(context);
             try
             {
-                foreach (var c in Live()) if (!c.started && (!(c is Behaviour b) || b.enabled)) { c.started = true; Send(c, "Start"); }
+                // Repeated, so what a Start creates (a placeholder's character) starts before any Update.
+                for (bool any = true; any;)
+                {
+                    any = false;
+                    foreach (var c in Live()) if (!c.started && (!(c is Behaviour b) || b.enabled)) { c.started = any = true; Send(c, "Start"); }
+                }
                 Broadcast("FixedUpdate");
                 Guard(Physics.Step);
                 Broadcast("Update");

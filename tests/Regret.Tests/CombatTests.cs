@@ -34,16 +34,17 @@ namespace Regret.Tests
         {
             World();
             OrcPrefab(1);
+            Character<NPCController>("Guard", new Vector3(3, 0, 2));
             var spot = Make("Spawn").AddComponent<CharacterFactory>();
             spot.type = "Orc";
             spot.transform.position = new Vector3(3, 0, 4);
-            Frames(2);
+            Frames(1);
             var orc = Spawned<NPCController>("Orc");
-            Assert.Equal("Orc", orc.controllerName);
+            Assert.Equal(("Orc", 100f), (orc.controllerName, orc.characterData.data.Health));
             Assert.Equal(new Vector3(3, 0, 4), orc.transform.position);
             Assert.Null(GameObject.Find("Spawn"));
             CharacterFactory.Build("Orc");
-            Assert.Equal(2, Object.FindObjectsOfType<NPCController>().Length);
+            Assert.Equal(3, Object.FindObjectsOfType<NPCController>().Length);
         }
 
         [Fact]
@@ -55,8 +56,8 @@ namespace Regret.Tests
             var sword = WeaponPrefab(10, 400, poison);
             sword.clip = new AnimationClip { length = 0.6f };
             OrcPrefab(3, new PutItemInHand { itemId = 10 });
-            CharacterFactory.Build("Orc", new CharacterFactory.FactoryParameters { position = new Vector3(0, 0, 5), rotation = Quaternion.identity });
             var player = Player(Vector3.zero);
+            CharacterFactory.Build("Orc", new CharacterFactory.FactoryParameters { position = new Vector3(0, 0, 5), rotation = Quaternion.identity });
             Frames(2);
             player.inventory.GetItem(10);
             player.inventory.PutInHand(0);

@@ -28,7 +28,7 @@ public class RotationOffset : MonoBehaviour
         }
         else
         {
-            transform.rotation = _initialRotation * offset;
+            transform.rotation = offset * _initialRotation;
         }
     }
 }

@@ -190,6 +190,7 @@ namespace Regret.Tests
         {
             UI();
             Say(timeline.CreateTrack<DialogueTrack>(), 0, 0.11, "Guard", false, ("Halt!", "nowhere"));
+            Say(timeline.CreateTrack<DialogueTrack>(), 0, 0.11, "Guard", false);
             Clip<JumpMarkerAsset>(timeline.CreateTrack<ControlMarkerTrack>(), 0.11, 1).targetMarker = "nowhere";
             Mark("elsewhere", 0.01);
             Play(15);

@@ -37,12 +37,11 @@ public class UITests : Scene
     static bool Shown(Component c) => c.gameObject.activeSelf;
     static GameObject Template => Toggle<InventoryToggle>(null, true).gameObject;
 
-    // An InventoryToggle's label is its Background/Text; Instantiate points the copy at its own.
+    // An InventoryToggle's label is its Background/Text.
     static T Toggle<T>(Transform parent, bool prefab = false) where T : Toggle
     {
         var toggle = Make("Toggle", parent, prefab).AddComponent<T>();
-        var text = Label(Make("Background", toggle.transform).transform);
-        if (toggle is InventoryToggle item) item.label = text;
+        Label(Make("Background", toggle.transform).transform);
         return toggle;
     }
 

@@ -204,7 +204,7 @@ namespace Regret.Core.ItemManagement
 
         public bool Remove(Item tgr)
         {
-            if (items.Contains(tgr))
+            if (items.Contains(tgr) && !deleted.Contains(tgr))
             {
                 _Remove(tgr);
                 return true;

@@ -38,6 +38,7 @@ namespace Regret.Core.TaskSystem
                     {
                         inProgress.block.StartExecution();
                         StopParentBlock();
+                        return;
                     }
                     break;
                 case Task.TaskStatus.Succeeded:
@@ -45,6 +46,7 @@ namespace Regret.Core.TaskSystem
                     {
                         succeeded.block.StartExecution();
                         StopParentBlock();
+                        return;
                     }
                     break;
                 case Task.TaskStatus.Failed:
@@ -52,6 +54,7 @@ namespace Regret.Core.TaskSystem
                     {
                         failed.block.StartExecution();
                         StopParentBlock();
+                        return;
                     }
                     break;
                 case Task.TaskStatus.Inactive:
@@ -59,6 +62,7 @@ namespace Regret.Core.TaskSystem
                     {
                         inactive.block.StartExecution();
                         StopParentBlock();
+                        return;
                     }
                     break;
             }

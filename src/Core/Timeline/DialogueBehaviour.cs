@@ -45,7 +45,7 @@ namespace Regret.Core.Timeline
             if (!Application.isPlaying || !hasPlayed) return;
             hasPlayed = false;
 
-            var target = GetPositionMarker(dialogues[selectedDialogue].jumpTo);
+            var target = dialogues.Length > 0 ? GetPositionMarker(dialogues[selectedDialogue].jumpTo) : -1;
             if(target >= 0)
             {
                 director.time = target;

@@ -31,7 +31,7 @@ namespace Regret.Core.Timeline
             this.speaker.text = speaker;
             dialogue.text = "";
             
-            if(selectedComment >= dialogues.Length)
+            if(selectedComment >= dialogues.Length && dialogues.Length > 0)
             {
                 selectedComment = dialogues.Length - 1;
             }
@@ -50,7 +50,7 @@ namespace Regret.Core.Timeline
                     }
                 }
             }
-            else
+            else if (dialogues.Length > 0)
             {
                 dialogue.text = dialogues[selectedComment].dialogueText;
             }

@@ -7,11 +7,11 @@ namespace Regret.Internal.UI
 	{
 		public Text label;
 
-		protected override void Start()
+		protected override void Awake()
 		{
-            base.Start();
+            base.Awake();
 
-            // The prefab must contain Background/Text with a Text component, or Start throws.
+            // The prefab must contain Background/Text with a Text component, or Awake throws.
             label = transform.Find("Background").Find("Text").GetComponent<Text>();
 		}
 	}

@@ -46,6 +46,7 @@ namespace Regret.Internal.UI
             // With no store, the toggles keep whatever state they had on the last frame.
             if (!store)
             {
+                buy = false;
                 return;
             }
             for (int i = 0; i < Mathf.Max(items.Count, store.sales.Count); ++i)

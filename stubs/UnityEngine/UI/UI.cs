@@ -26,6 +26,7 @@ namespace UnityEngine.UI
             }
         }
 
+        protected virtual void Awake() { }
         protected virtual void Start() { }
     }
 

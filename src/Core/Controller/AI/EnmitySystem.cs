@@ -26,7 +26,9 @@ namespace Regret.Core.Controller.AI
             controller.characterData.OnAfterBeingAttackedEvent += (FunctionalTable d) =>
             {
                 Debug.Log(d.GetAttacker());
-                ChangeEnmity(BasicController.Find(d.GetAttacker()), offenseEnmity);
+                var attacker = BasicController.Find(d.GetAttacker());
+                if (attacker)
+                    ChangeEnmity(attacker, offenseEnmity);
             };
         }
 

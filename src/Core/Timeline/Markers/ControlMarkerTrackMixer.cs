@@ -50,7 +50,7 @@ namespace Regret.Core.Timeline.Markers
         public double GetPositionMarker(string id)
         {
             foreach (var marker in (director.playableAsset as TimelineAsset)
-                .markerTrack.GetMarkers())
+                .markerTrack?.GetMarkers() ?? new IMarker[0])
             {
                 if (marker is PositionMarker
                     && (marker as PositionMarker).id == id)

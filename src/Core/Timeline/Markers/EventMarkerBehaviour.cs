@@ -22,7 +22,7 @@ namespace Regret.Core.Timeline.Markers
         public override void OnBehaviourPlay(Playable playable, FrameData info)
         {
             if (!Application.isPlaying) return;
-            receiver.GetReaction(asset).Invoke();
+            receiver?.GetReaction(asset)?.Invoke();
         }
 
         public override void OnBehaviourPause(Playable playable, FrameData info)

@@ -29,7 +29,7 @@ namespace Regret.Core.Controller
         protected Animator m_Animator;
         protected Rigidbody m_Rigidbody;
         protected Vector2 mv, mvc;
-        private float t;
+        private float fallTime;
 
         protected bool sprint, jump, interact, attack;
         protected float groundDistance, turnDelta;
@@ -269,13 +269,13 @@ namespace Regret.Core.Controller
             }
             if(distance == 10000f)
             {
-                t += Time.fixedDeltaTime;
+                fallTime += Time.fixedDeltaTime;
             }
             else
             {
-                t = 0f;
+                fallTime = 0f;
             }
-            if(t > fallToDeathTime)
+            if(fallTime > fallToDeathTime)
             {
                 characterData.Kill();
             }

@@ -164,7 +164,7 @@ namespace Regret.Core.Controller
                     )),
                 out var hit,
                 inspectionRange,
-                (int)inspectionMask
+                inspectionMask
             ))
             {
                 IInteractable interactionObject = hit.transform.GetComponent<IInteractable>();

@@ -65,7 +65,7 @@ namespace Regret.Core.ItemManagement
 
         public virtual Item OnDeserialize(JObject serialized)
         {
-            return Instantiate(ItemManifest.instance.Get(((JToken)serialized).Value<uint>("id")));
+            return Instantiate(ItemManifest.instance.Get(serialized.Value<uint>("id")));
         }
     }
 }

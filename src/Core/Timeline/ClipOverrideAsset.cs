@@ -7,7 +7,7 @@ namespace Regret.Core.Timeline
     public class ClipOverrideAsset : PlayableAsset, ITimelineClipAsset
     {
         public TimelineAsset asset;
-        [TooltipAttribute("A reference name to the playable(usually talkableNPC) in the scene. ")]
+        [Tooltip("A reference name to the playable(usually talkableNPC) in the scene. ")]
         public string reference;
 
         public ClipCaps clipCaps

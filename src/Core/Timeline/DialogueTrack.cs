@@ -14,7 +14,7 @@ namespace Regret.Core.Timeline
             {
                 if (clip.asset is DialogueAsset)
                 {
-                    var da = (clip.asset as DialogueAsset);
+                    var da = clip.asset as DialogueAsset;
                     clip.displayName = string.Format("{0}({1}):{2}", da.speaker, da.dialogues.Length
                         , da.dialogues.Length == 0 ? "" : da.dialogues[0].dialogueText);
                 }

@@ -30,7 +30,7 @@ namespace Regret.Internal.Item
 		{
 			Talisman asset = base.OnDeserialize(serialized) as Talisman;
 			// Reads back the id written by OnSerialize and resolves it through TalismanManifest.
-			asset.talisman = TalismanManifest.instance.Get(((JToken)serialized).Value<uint>("talisman"));
+			asset.talisman = TalismanManifest.instance.Get(serialized.Value<uint>("talisman"));
 			return asset;
 		}
 

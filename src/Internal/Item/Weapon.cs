@@ -103,14 +103,14 @@ namespace Regret.Internal.Item
             Weapon asset = base.OnDeserialize(serialized) as Weapon;
             // Slots are rebuilt in saved order, which matters because InterferedTalisman depends
             // on slot order.
-            JArray slotArray = ((JToken)serialized).Value<JArray>("slots");
+            JArray slotArray = serialized.Value<JArray>("slots");
             var slotList = new List<Slot>();
             foreach (JObject v in slotArray)
             {
                 slotList.Add(new Slot()
                 {
-                    talisman = ((JToken)v).Value<uint?>("talisman") is uint id ? ItemManifest.instance.Get(id) as Talisman : null,
-                    interactAngle = ((JToken)v).Value<uint>("interactAngle"),
+                    talisman = v.Value<uint?>("talisman") is uint id ? ItemManifest.instance.Get(id) as Talisman : null,
+                    interactAngle = v.Value<uint>("interactAngle"),
                 });
             }
             asset.slots = slotList.ToArray();

@@ -139,9 +139,9 @@ namespace Regret.Internal.Props
             {
                 if(weaponUI.isOn)
                 {
-                    if((inventoryUI.selectedItem) is Weapon)
+                    if(inventoryUI.selectedItem is Weapon)
                     {
-                        bindedWeapon = (inventoryUI.selectedItem) as Weapon;
+                        bindedWeapon = inventoryUI.selectedItem as Weapon;
                     }
                 }
                 else
@@ -163,7 +163,7 @@ namespace Regret.Internal.Props
                                         // lost.
                                         InteractingController.inventory.GetItem(bindedWeapon.slots[i].talisman);
                                     }
-                                    bindedWeapon.slots[i].talisman = (inventoryUI.selectedItem) as Talisman;
+                                    bindedWeapon.slots[i].talisman = inventoryUI.selectedItem as Talisman;
                                     // The fitted talisman leaves the inventory, and the slot now
                                     // holds it.
                                     InteractingController.inventory.Remove(inventoryUI.selectedItem);

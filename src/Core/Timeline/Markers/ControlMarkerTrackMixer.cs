@@ -34,7 +34,7 @@ namespace Regret.Core.Timeline.Markers
                     Debug.Log(clip.GetPlayableType());
                     if(clip.GetPlayableType() == typeof(JumpMarkerBehaviour))
                     {
-                        var scriptClip = ((ScriptPlayable<JumpMarkerBehaviour>)clip);
+                        var scriptClip = (ScriptPlayable<JumpMarkerBehaviour>)clip;
                         var behaviour = scriptClip.GetBehaviour();
 
                         var target = GetPositionMarker(behaviour.targetMarker);
